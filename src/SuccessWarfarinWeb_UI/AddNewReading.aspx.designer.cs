@@ -1,0 +1,7 @@
+namespace WarfarinOnWeb
+{
+    public partial class AddNewReading
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
