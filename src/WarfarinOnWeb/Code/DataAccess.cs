@@ -310,7 +310,7 @@ namespace WarfarinOnWeb.Code.DataAccess
         public DataTable GetAttributeColumns()
         {
             DataTable attributeTable = null;
-            string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data\AttributeColumns.xml";
+            string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data/AttributeColumns.xml";
             DataSet ds = new DataSet();
             FileStream fs = new FileStream(xmlfile, FileMode.Open);
                  
@@ -336,7 +336,7 @@ namespace WarfarinOnWeb.Code.DataAccess
         {
             bool flag = false;
             DataTable attributeTable = null;
-            string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data\AttributeColumns.xml";
+            string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data/AttributeColumns.xml";
             DataSet ds = new DataSet();
             FileStream fs = new FileStream(xmlfile, FileMode.Open);
 

@@ -15,9 +15,9 @@ namespace WarfarinOnWeb.Code.BusinessLogic
         List<ModelAttribute> attributeList;
         int noLastReadings;
         DataTable attColumnDetails;
-        string arffFilePath = HostingEnvironment.ApplicationPhysicalPath + "App_Data\\Test";
+        string arffFilePath = HostingEnvironment.ApplicationPhysicalPath + "App_Data/Test";
         string extension = "arff";
-        string logFile = HostingEnvironment.ApplicationPhysicalPath + "App_Data\\Log.txt";
+        string logFile = HostingEnvironment.ApplicationPhysicalPath + "App_Data/Log.txt";
 
         public DataPointGenerator(Model m, List<ModelAttribute> attributeList)
         {

@@ -11,8 +11,8 @@ namespace WarfarinOnWeb.Code.BusinessLogic
 {
     public class ModelBuilder
     {
-        string modelDirectoryPath = HostingEnvironment.ApplicationPhysicalPath + "App_Data\\Model\\";
-        string arffFilePath = HostingEnvironment.ApplicationPhysicalPath + "App_Data\\Test.arff";
+        string modelDirectoryPath = HostingEnvironment.ApplicationPhysicalPath + "App_Data/Model/";
+        string arffFilePath = HostingEnvironment.ApplicationPhysicalPath + "App_Data/Test.arff";
 
         public ModelBuilder()
         { }
