@@ -467,7 +467,7 @@ namespace WarfarinOnWeb.Code.BusinessLogic
             for (i = 0; i < dtDose.Rows.Count; i++)
             {
                 dr1 = dtDose.Rows[i];
-                if (i == 0 || (i == dtDose.Rows.Count - 1))
+                if (i == dtDose.Rows.Count - 1)
                 {
 
                     dr = dtMaster.NewRow();
