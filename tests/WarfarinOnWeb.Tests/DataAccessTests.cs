@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using WarfarinOnWeb.Code.DataAccess;
 using Xunit;
@@ -30,6 +31,9 @@ namespace WarfarinOnWeb.Tests
 
             User user = dac.GetUser("doctor");
             Assert.Equal(new object[] { 1, "Anna", "Smith", "Doctor", "doctor" }, new object[] { user.PersonID, user.FirstName, user.SurName, user.Type, user.UserCode });
+
+            // a user code longer than the column makes the procedure fail: no user
+            Assert.Equal(0, dac.GetUser(new string('a', 60)).PersonID);
         }
 
         [Fact]
@@ -88,6 +92,12 @@ namespace WarfarinOnWeb.Tests
             dac.FlagModelToUseInPrediction(1, new ArrayList { first });
             dac.FlagModelToUseInPrediction(1, new ArrayList { second });
             Assert.Equal(new[] { second }, dac.GetModelList(1).Where(m => m.UseInPrediction).Select(m => m.ModelID));
+
+            // no such patient; a function name longer than its column: the error comes out and no row stays
+            int count = dac.GetModelList(1).Count;
+            Assert.Throws<SqlException>(() => InsertModel(999));
+            Assert.Throws<SqlException>(() => dac.InsertNewModel(model, new List<ModelAttribute> { new ModelAttribute("Dose", "Dose", new string('f', 30), 7, false) }));
+            Assert.Equal(count, dac.GetModelList(1).Count);
         }
 
         [Fact]

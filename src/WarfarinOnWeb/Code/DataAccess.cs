@@ -99,9 +99,10 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
-                        transaction.Commit();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
+                        //commit unless the catch has rolled the transaction back
+                        if (transaction.Connection != null) transaction.Commit();
                     }
                 }
             }
@@ -174,8 +175,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -192,6 +193,7 @@ namespace WarfarinOnWeb.Code.DataAccess
             SqlDataReader reader = null;
             //declase Dataset (fill readable/writable row of data from result set returned by
             DataSet ds = new DataSet();
+            ds.Tables.Add("DoseTable");
 
             //sql connection in using will auto dispose of the connection
             using (SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["WarfarinSqlServer"].ConnectionString))
@@ -229,8 +231,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -294,8 +296,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -402,6 +404,7 @@ namespace WarfarinOnWeb.Code.DataAccess
             SqlDataReader reader = null;
             //declase Dataset (fill readable/writable row of data from result set returned by
             DataSet ds = new DataSet();
+            ds.Tables.Add("DoseTable");
 
             //sql connection in using will auto dispose of the connection
             using (SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["WarfarinSqlServer"].ConnectionString))
@@ -440,8 +443,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -489,8 +492,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -544,8 +547,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -597,6 +600,7 @@ namespace WarfarinOnWeb.Code.DataAccess
                     {
                         transaction.Rollback();
                         System.Diagnostics.Debug.Write(ex.Message);
+                        throw;
 
                     }
                 }
@@ -627,6 +631,7 @@ namespace WarfarinOnWeb.Code.DataAccess
                         {
                             transaction.Rollback();
                             System.Diagnostics.Debug.Write(ex.Message);
+                            throw;
                         }
                     }
                 }
@@ -695,8 +700,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -713,6 +718,7 @@ namespace WarfarinOnWeb.Code.DataAccess
             SqlDataReader reader = null;
             //declase Dataset (fill readable/writable row of data from result set returned by
             DataSet ds = new DataSet();
+            ds.Tables.Add("ModelTable");
 
             //sql connection in using will auto dispose of the connection
             using (SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["WarfarinSqlServer"].ConnectionString))
@@ -756,8 +762,8 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
                         transaction.Commit();
                     }
                 }
@@ -817,9 +823,10 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        reader.Close();
-                        reader.Dispose();
-                        transaction.Commit();
+                        if (reader != null) reader.Close();
+                        if (reader != null) reader.Dispose();
+                        //commit unless the catch has rolled the transaction back
+                        if (transaction.Connection != null) transaction.Commit();
                     }
                 }
             }
@@ -932,6 +939,7 @@ namespace WarfarinOnWeb.Code.DataAccess
                     {
                         System.Diagnostics.Debug.Write(ex.Message);
                         transaction.Rollback();
+                        throw;
                     }
                 }
 
@@ -958,6 +966,7 @@ namespace WarfarinOnWeb.Code.DataAccess
                         {
                             System.Diagnostics.Debug.Write(ex.Message);
                             transaction.Rollback();
+                            throw;
                         }
                     }
                 }
