@@ -103,12 +103,15 @@ namespace WarfarinOnWeb.Tests
             File.Delete("App_Data/Model/" + model.ModelFileName);
             dac.UpdateModel(model.ModelID, -5f);
 
-            new ModelBuilder().UpdateModel(model.ModelID);
+            Assert.True(new ModelBuilder().UpdateModel(model.ModelID));
 
             Model updated = dac.GetModel(model.ModelID);
             Assert.True(File.Exists("App_Data/Model/" + model.ModelFileName));
             Assert.Equal(model.AccuracyLevel, updated.AccuracyLevel);
             Assert.True((DateTime.Now - updated.DateUpdated).TotalMinutes < 5);
+
+            // no such model
+            Assert.False(new ModelBuilder().UpdateModel(0));
         }
 
         [Fact]

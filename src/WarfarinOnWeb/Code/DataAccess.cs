@@ -906,6 +906,7 @@ namespace WarfarinOnWeb.Code.DataAccess
                     {
                         System.Diagnostics.Debug.Write(ex.Message);
                         transaction.Rollback();
+                        throw;
                     }
 
                 }

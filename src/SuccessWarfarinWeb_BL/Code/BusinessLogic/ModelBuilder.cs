@@ -59,9 +59,9 @@ namespace WarfarinOnWeb.Code.BusinessLogic
 
         /* Updates a new model with a new datapoint, builds a new classifier based on
          * the new dataset and re-measures it's accuracy level. Then updates the database 
-         * with new values
+         * with new values. Returns true if it is successful and false if it fails.
          */
-        public void UpdateModel(int modelID)
+        public bool UpdateModel(int modelID)
         {
             try
             {
@@ -80,10 +80,12 @@ namespace WarfarinOnWeb.Code.BusinessLogic
 
                 //Updates the ModelData database with new accuracy level.
                 dac.UpdateModel(m.ModelID, m.AccuracyLevel);
+                return true;
             }
             catch (Exception exObj)
             {
                 Debug.Write(exObj.Message);
+                return false;
             }
 
         }
