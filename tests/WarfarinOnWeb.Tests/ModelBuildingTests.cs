@@ -131,6 +131,8 @@ namespace WarfarinOnWeb.Tests
 
             generator.PopulateFileDefinition(attributes);
             Assert.Matches(@"^\d+\.\d,[\d.]+,\?$", generator.CreateDataPoint(table, rows.Count - 1, attributes, true));
+            // a delta output ends the line with its value
+            Assert.Matches(@"^\d+\.\d,-?\d+\.\d$", generator.CreateDataPoint(table, rows.Count - 1, new List<ModelAttribute> { attributes[0], new ModelAttribute("INR", "INR", "delta", 7, true) }, false));
         }
     }
 }

@@ -176,7 +176,7 @@ namespace WarfarinOnWeb.Code.BusinessLogic
             {
                 if (liAtt.Function.ToLower() == "delta")
                 {
-                    dataPoint = dataPoint + ComputeDeltaValue(dt, liAtt.ColumnName, liAtt.Interval, startPosition) + ",";
+                    dataPoint = dataPoint + ComputeDeltaValue(dt, liAtt.ColumnName, liAtt.Interval, startPosition);
                 }
                 else if (liAtt.Function.ToLower() == "none")
                 {
