@@ -314,7 +314,7 @@ namespace WarfarinOnWeb.Code.DataAccess
             DataTable attributeTable = null;
             string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data/AttributeColumns.xml";
             DataSet ds = new DataSet();
-            FileStream fs = new FileStream(xmlfile, FileMode.Open);
+            FileStream fs = new FileStream(xmlfile, FileMode.Open, FileAccess.Read);
                  
             try
             {
@@ -340,7 +340,7 @@ namespace WarfarinOnWeb.Code.DataAccess
             DataTable attributeTable = null;
             string xmlfile = HostingEnvironment.ApplicationPhysicalPath + @"App_Data/AttributeColumns.xml";
             DataSet ds = new DataSet();
-            FileStream fs = new FileStream(xmlfile, FileMode.Open);
+            FileStream fs = new FileStream(xmlfile, FileMode.Open, FileAccess.Read);
 
             try
             { 
