@@ -99,8 +99,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         //commit unless the catch has rolled the transaction back
                         if (transaction.Connection != null) transaction.Commit();
                     }
@@ -175,8 +178,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -231,8 +237,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -296,8 +305,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -443,8 +455,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -492,8 +507,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -547,8 +565,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -700,8 +721,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -762,8 +786,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         transaction.Commit();
                     }
                 }
@@ -823,8 +850,11 @@ namespace WarfarinOnWeb.Code.DataAccess
                     finally
                     {
                         //Close SqlDataReader
-                        if (reader != null) reader.Close();
-                        if (reader != null) reader.Dispose();
+                        if (reader != null)
+                        {
+                            reader.Close();
+                            reader.Dispose();
+                        }
                         //commit unless the catch has rolled the transaction back
                         if (transaction.Connection != null) transaction.Commit();
                     }
